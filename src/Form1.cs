@@ -118,7 +118,7 @@ namespace ReadXml_CS
 
 			conn.Open();
 
-			XmlTextReader reader = (XmlTextReader)cmd.ExecuteXmlReader();
+			XmlReader reader = cmd.ExecuteXmlReader();
 
 			//'Call method to process the XML output
 			ProcessXmlData(reader, UseGenericMode.Checked);
@@ -127,7 +127,7 @@ namespace ReadXml_CS
 			conn.Close();
 		} //'FillTree
 
-		private void ProcessXmlData(XmlTextReader reader, bool bUseGenericMode)
+		private void ProcessXmlData(XmlReader reader, bool bUseGenericMode)
 		{
 			dataTree.Nodes.Clear();
 			dataTree.BeginUpdate();
@@ -157,7 +157,7 @@ namespace ReadXml_CS
 			dataTree.EndUpdate();
 		}
 
-		private string PrepareOtherDataDisplayText(XmlTextReader reader, bool bUseGenericMode)
+		private string PrepareOtherDataDisplayText(XmlReader reader, bool bUseGenericMode)
 		{
 			string sElemText = "";
 			if (bUseGenericMode)
@@ -209,7 +209,7 @@ namespace ReadXml_CS
 			return sElemText;
 		}
 
-		private string PrepareEmployeeDisplayText(XmlTextReader reader, bool bUseGenericMode)
+		private string PrepareEmployeeDisplayText(XmlReader reader, bool bUseGenericMode)
 		{
 			string sElemText = "";
 			if (bUseGenericMode)
@@ -235,7 +235,7 @@ namespace ReadXml_CS
 			return sElemText;
 		}
 
-		private string GetAttributeList(XmlTextReader reader)
+		private string GetAttributeList(XmlReader reader)
 		{
 			string sAttrList = "";
 			while (reader.MoveToNextAttribute())
@@ -256,14 +256,14 @@ namespace ReadXml_CS
 
 			conn.Open();
 
-			XmlTextReader reader = (XmlTextReader)cmd.ExecuteXmlReader();
+			XmlReader reader = cmd.ExecuteXmlReader();
 			ProcessNotes(reader);
 
 			reader.Close();
 			conn.Close();
 		}
 
-		private void ProcessNotes(XmlTextReader reader)
+		private void ProcessNotes(XmlReader reader)
 		{
 			try
 			{
