@@ -131,7 +131,8 @@ namespace ReadXml_CS
 		{
 			dataTree.Nodes.Clear();
 			dataTree.BeginUpdate();
-			while (reader.Read()) 
+			bool bOnChild = false;
+			while (bOnChild || reader.Read()) 
 			{
 				if (reader.NodeType == XmlNodeType.Element)
 				{
@@ -152,6 +153,8 @@ namespace ReadXml_CS
 						sElemText = PrepareEmployeeDisplayText(reader, bUseGenericMode);
 						m_ParentNodes[iCurrLevel] = dataTree.Nodes.Add(sElemText);
 					}
+					//'ReadString stops on the start tag of a first child: process that child before reading on
+					bOnChild = (reader.NodeType == XmlNodeType.Element && reader.Depth > iCurrLevel);
 				} //'XmlNodeType.Element
 			}
 			dataTree.EndUpdate();

@@ -90,6 +90,20 @@ public class Form1Tests
 	}
 
 	[Fact]
+	public void LoadInGenericModeShowsEveryElement()
+	{
+		Assert.Equal(new[] {
+			"<Employee ID='1' Name='Ms. Brook, Alma' ></Employee>",
+			"  <Notes >Alma came from R&D to run the northern sales team, and has kept its three largest customers since she joined in 2001.</Notes>",
+			"  <PersonalData ></PersonalData>",
+			"    <BirthDate >1971-03-14</BirthDate>",
+			"    <City >Leeds</City>",
+			"  <JobData ></JobData>",
+			"    <HireDate >2001-06-01</HireDate>",
+			"    <Title >Sales Manager</Title>" }, LoadTree(true).GetRange(0, 8));
+	}
+
+	[Fact]
 	public void FromBlobShowsEachNoteThenClosed()
 	{
 		Form1 form = new Form1();
