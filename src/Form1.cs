@@ -200,8 +200,8 @@ namespace ReadXml_CS
 				{
 					if ((reader.Name == "BirthDate" || reader.Name == "HireDate"))
 					{
-						DateTime foo = Convert.ToDateTime(reader.ReadString());
-						sElemText = String.Format("{0}:  {1}", reader.Name, foo.ToString("ddd - MMM dd, yyyy"));
+						DateTime dtDate = Convert.ToDateTime(reader.ReadString());
+						sElemText = String.Format("{0}:  {1}", reader.Name, dtDate.ToString("ddd - MMM dd, yyyy"));
 					}
 					else
 					{
