@@ -33,7 +33,7 @@ namespace ReadXml_CS
 			this.UseGenericMode = new System.Windows.Forms.CheckBox();
 			this.ButtonBlob = new System.Windows.Forms.Button();
 			this.SuspendLayout();
-																																											 // dataTree
+			// dataTree
 			this.dataTree.FullRowSelect = true;
 			this.dataTree.HotTracking = true;
 			this.dataTree.ImageIndex = -1;
@@ -42,27 +42,27 @@ namespace ReadXml_CS
 			this.dataTree.SelectedImageIndex = -1;
 			this.dataTree.Size = new System.Drawing.Size(520, 224);
 			this.dataTree.TabIndex = 0;
-																																											 // ButtonLoad
+			// ButtonLoad
 			this.ButtonLoad.Location = new System.Drawing.Point(432, 8);
 			this.ButtonLoad.Name = "ButtonLoad";
 			this.ButtonLoad.Size = new System.Drawing.Size(96, 24);
 			this.ButtonLoad.TabIndex = 1;
 			this.ButtonLoad.Text = "Load...";
 			this.ButtonLoad.Click += new System.EventHandler(this.ButtonLoad_Click);
-																																											 // UseGenericMode
+			// UseGenericMode
 			this.UseGenericMode.Location = new System.Drawing.Point(16, 16);
 			this.UseGenericMode.Name = "UseGenericMode";
 			this.UseGenericMode.Size = new System.Drawing.Size(232, 16);
 			this.UseGenericMode.TabIndex = 2;
 			this.UseGenericMode.Text = "Show information in a generic way ";
-																																											 // ButtonBlob
+			// ButtonBlob
 			this.ButtonBlob.Location = new System.Drawing.Point(328, 8);
 			this.ButtonBlob.Name = "ButtonBlob";
 			this.ButtonBlob.Size = new System.Drawing.Size(96, 24);
 			this.ButtonBlob.TabIndex = 3;
 			this.ButtonBlob.Text = "From BLOB...";
 			this.ButtonBlob.Click += new System.EventHandler(this.ButtonBlob_Click);
-																																											 // Form1
+			// Form1
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(536, 273);
 			this.Controls.Add(this.ButtonBlob);
